@@ -108,7 +108,7 @@ internal sealed class HotkeySettings
     public const int ModShift = 4;
     public const int ModWin = 8;
 
-    private static readonly JsonSerializerOptions JsonOptions = new()
+    internal static readonly JsonSerializerOptions JsonOptions = new()
     {
         WriteIndented = true,
         PropertyNamingPolicy = JsonNamingPolicy.CamelCase

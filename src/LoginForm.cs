@@ -573,6 +573,8 @@ internal sealed class LoginForm : Form
                     }
                     else
                     {
+                        // The request is over: clear _busy so Navigate may change the page.
+                        _busy = false;
                         Navigate(AuthPage.SignIn);
                         SetMessage(
                             "Account created. Confirm email if needed, then sign in to start your Trial.",
@@ -607,6 +609,7 @@ internal sealed class LoginForm : Form
             if (message.Contains("already exists", StringComparison.OrdinalIgnoreCase) &&
                 _page == AuthPage.SignUp)
             {
+                _busy = false;
                 Navigate(AuthPage.SignIn);
                 _emailBox.Text = email;
                 SetMessage(message, Danger);

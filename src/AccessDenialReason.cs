@@ -1,0 +1,9 @@
+namespace ShadowBrowser;
+
+/// <summary>
+/// Why an AccessDeniedException refused access.
+/// </summary>
+public enum AccessDenialReason
+{
+    TrialExpired
+}

@@ -1,0 +1,97 @@
+using System.Diagnostics;
+using System.Net;
+using System.Net.Http;
+using System.Net.Sockets;
+using System.Reflection;
+using ShadowBrowser;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace ShadowBrowser.Tests;
+
+/// <summary>The auth stand-in (stubs/AuthServer) on a free port of 127.0.0.1, for one test class or test.</summary>
+public sealed class AuthStandIn : IDisposable
+{
+    public const string AnonKey = "local-stand-in-anon-key";
+
+    private readonly Process _process;
+    private readonly List<string> _output = new();
+
+    public AuthStandIn() : this(false)
+    {
+    }
+
+    internal AuthStandIn(bool confirmEmail)
+    {
+        Url = FreeUrl();
+        string dll = Path.GetFullPath(Path.Combine(AppDomain.CurrentDomain.BaseDirectory,
+            "../../../../stubs/AuthServer/bin/Debug/net10.0/AuthServer.dll"));
+        _process = Process.Start(new ProcessStartInfo("dotnet", $"\"{dll}\" --urls {Url}" + (confirmEmail ? " --confirm-email" : ""))
+        {
+            UseShellExecute = false,
+            RedirectStandardOutput = true
+        })!;
+        _process.OutputDataReceived += (_, e) =>
+        {
+            if (e.Data != null)
+                lock (_output) _output.Add(e.Data);
+        };
+        _process.BeginOutputReadLine();
+        Pump.Until(() => Output.Any(line => line.Contains("Now listening")), pumpEvents: false);
+    }
+
+    public string Url { get; }
+
+    /// <summary>An address on this machine that nothing listens on.</summary>
+    public static string FreeUrl()
+    {
+        var listener = new TcpListener(IPAddress.Loopback, 0);
+        listener.Start();
+        int port = ((IPEndPoint)listener.LocalEndpoint).Port;
+        listener.Stop();
+        return $"http://127.0.0.1:{port}";
+    }
+
+    public string[] Output
+    {
+        get { lock (_output) return _output.ToArray(); }
+    }
+
+    public void Register(string email, string password) =>
+        Task.Run(() => new SupabaseAuthService(Url, AnonKey).SignUpAsync(email, password)).Wait();
+
+    /// <summary>Follows the confirmation link that the stand-in printed for this email.</summary>
+    public void Confirm(string email)
+    {
+        string link = Output.Single(line => line.Contains(email)).Split(["GET "], StringSplitOptions.None)[1];
+        Task.Run(() => new HttpClient().GetStringAsync(link)).Wait();
+    }
+
+    public void Dispose()
+    {
+        _process.Kill();
+        _process.WaitForExit();
+    }
+}
+
+public static class Pump
+{
+    /// <summary>Runs the form's events until the condition holds; fails after 30 seconds.</summary>
+    public static void Until(Func<bool> done, bool pumpEvents = true)
+    {
+        var until = DateTime.UtcNow.AddSeconds(30);
+        while (!done() && DateTime.UtcNow < until)
+        {
+            if (pumpEvents) Application.DoEvents();
+            Thread.Sleep(10);
+        }
+        Assert.True(done(), "timed out");
+    }
+
+    public static T Field<T>(object owner, string name) =>
+        (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(owner)!;
+
+    public static void ClickLink(LinkLabel link) =>
+        typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance)!
+            .Invoke(link, [new LinkLabelLinkClickedEventArgs(link.Links[0])]);
+}
