@@ -91,6 +91,33 @@ public static class Pump
     public static T Field<T>(object owner, string name) =>
         (T)owner.GetType().GetField(name, BindingFlags.NonPublic | BindingFlags.Instance)!.GetValue(owner)!;
 
+    /// <summary>Calls a form's protected handler, as its window would on that input.</summary>
+    public static object? Raise(Control control, string method, params object[] args) =>
+        control.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance)!.Invoke(control, args);
+
+    public static T Find<T>(Control parent, string text) where T : Control =>
+        parent.Controls.Cast<Control>()
+            .Select(child => child is T match && match.Text == text ? match : Find<T>(child, text))
+            .FirstOrDefault(found => found != null)!;
+
+    /// <summary>Runs the action and closes the message box that it shows; returns that box's caption.</summary>
+    public static string? CloseMessageBox(Action action)
+    {
+        string? caption = null;
+        using var timer = new System.Windows.Forms.Timer { Interval = 50 };
+        timer.Tick += (_, _) =>
+        {
+            foreach (Form box in Application.OpenForms.Cast<Form>().Where(f => f.GetType().Name == "MessageBoxForm").ToArray())
+            {
+                caption = box.Text;
+                box.Close();
+            }
+        };
+        timer.Start();
+        action();
+        return caption;
+    }
+
     public static void ClickLink(LinkLabel link) =>
         typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance)!
             .Invoke(link, [new LinkLabelLinkClickedEventArgs(link.Links[0])]);
