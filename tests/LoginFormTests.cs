@@ -1,3 +1,6 @@
+using System.Net.Http;
+using System.Text.Json.Nodes;
+
 namespace ShadowBrowser.Tests;
 
 public sealed class LoginFormTests : IClassFixture<AuthStandIn>, IDisposable
@@ -134,5 +137,33 @@ public sealed class LoginFormTests : IClassFixture<AuthStandIn>, IDisposable
         Assert.False(form.IsDisposed);
         Assert.NotEqual("Signing in…", Message(form));
         Assert.NotEmpty(Message(form));
+    }
+
+    [Fact]
+    public void A_first_sign_in_starts_the_trial_on_this_device_and_a_second_within_the_day_works()
+    {
+        _server.Register(_email, Password);
+        Submit(Open(_server.Url), _email, Password);
+
+        JsonNode metadata = _server.SignIn(_email, Password)["user"]!["user_metadata"]!;
+        Assert.True(DateTime.UtcNow - DateTime.Parse((string)metadata["trial_started_at"]!).ToUniversalTime() < TimeSpan.FromMinutes(1));
+        Assert.Equal(DeviceIdentity.Id, (string?)metadata["device_id"]);
+
+        var again = Open(_server.Url);
+        Submit(again, _email, Password);
+        AssertSignedIn(again);
+    }
+
+    [Fact]
+    public void A_sign_in_after_the_trial_has_ended_is_refused()
+    {
+        _server.Register(_email, Password);
+        var token = (string)_server.SignIn(_email, Password)["access_token"]!;
+        _server.Send(HttpMethod.Put, "user", new { data = new { trial_started_at = DateTime.UtcNow.AddDays(-2).ToString("O") } }, token);
+
+        var form = Open(_server.Url);
+        Submit(form, _email, Password);
+        Assert.Equal("Your free trial has ended. This account can no longer sign in here.", Message(form));
+        Assert.False(form.IsDisposed);
     }
 }

@@ -1,8 +1,12 @@
 using System.Diagnostics;
 using System.Net;
 using System.Net.Http;
+using System.Net.Http.Headers;
 using System.Net.Sockets;
 using System.Reflection;
+using System.Text;
+using System.Text.Json;
+using System.Text.Json.Nodes;
 using ShadowBrowser;
 
 [assembly: CollectionBehavior(DisableTestParallelization = true)]
@@ -57,8 +61,24 @@ public sealed class AuthStandIn : IDisposable
         get { lock (_output) return _output.ToArray(); }
     }
 
-    public void Register(string email, string password) =>
-        Task.Run(() => new SupabaseAuthService(Url, AnonKey).SignUpAsync(email, password)).Wait();
+    /// <summary>Calls the stand-in directly, as another client of the auth server would.</summary>
+    public JsonNode Send(HttpMethod method, string path, object body, string? accessToken = null)
+    {
+        using var request = new HttpRequestMessage(method, $"{Url}/auth/v1/{path}")
+        {
+            Content = new StringContent(JsonSerializer.Serialize(body), Encoding.UTF8, "application/json")
+        };
+        request.Headers.Add("apikey", AnonKey);
+        if (accessToken != null)
+            request.Headers.Authorization = new AuthenticationHeaderValue("Bearer", accessToken);
+        using var response = Task.Run(() => new HttpClient().SendAsync(request)).Result;
+        return JsonNode.Parse(response.EnsureSuccessStatusCode().Content.ReadAsStringAsync().Result)!;
+    }
+
+    public void Register(string email, string password) => Send(HttpMethod.Post, "signup", new { email, password });
+
+    public JsonNode SignIn(string email, string password) =>
+        Send(HttpMethod.Post, "token?grant_type=password", new { email, password });
 
     /// <summary>Follows the confirmation link that the stand-in printed for this email.</summary>
     public void Confirm(string email)
