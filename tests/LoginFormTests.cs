@@ -35,6 +35,12 @@ public sealed class LoginFormTests : IClassFixture<AuthStandIn>, IDisposable
         Pump.Until(() => !Pump.Field<bool>(form, "_busy"));
     }
 
+    private static void ClickLink(LoginForm form, string name)
+    {
+        var link = Pump.Field<LinkLabel>(form, name);
+        Pump.Raise(link, "OnLinkClicked", new LinkLabelLinkClickedEventArgs(link.Links[0]));
+    }
+
     private static string Message(LoginForm form) => Pump.Field<Label>(form, "_messageLabel").Text;
 
     private static void AssertSignedIn(LoginForm form)
@@ -66,7 +72,7 @@ public sealed class LoginFormTests : IClassFixture<AuthStandIn>, IDisposable
     public void Create_account_signs_in_when_no_confirmation_is_needed()
     {
         var form = Open(_server.Url);
-        Pump.ClickLink(Pump.Field<LinkLabel>(form, "_secondaryLink"));
+        ClickLink(form, "_secondaryLink");
         Submit(form, _email, Password, Password);
         AssertSignedIn(form);
     }
@@ -76,7 +82,7 @@ public sealed class LoginFormTests : IClassFixture<AuthStandIn>, IDisposable
     {
         _server.Register(_email, Password);
         var form = Open(_server.Url);
-        Pump.ClickLink(Pump.Field<LinkLabel>(form, "_secondaryLink"));
+        ClickLink(form, "_secondaryLink");
         Submit(form, _email, Password, Password);
         Assert.Equal("An account with this email already exists. Please sign in instead.", Message(form));
         Assert.Equal(_email, Pump.Field<TextBox>(form, "_emailBox").Text);
@@ -88,7 +94,7 @@ public sealed class LoginFormTests : IClassFixture<AuthStandIn>, IDisposable
     {
         using var server = new AuthStandIn(confirmEmail: true);
         var form = Open(server.Url);
-        Pump.ClickLink(Pump.Field<LinkLabel>(form, "_secondaryLink"));
+        ClickLink(form, "_secondaryLink");
         Submit(form, _email, Password, Password);
         Assert.StartsWith("Account created.", Message(form));
         Assert.Equal("Sign in", Pump.Field<Button>(form, "_primaryButton").Text);
@@ -106,7 +112,7 @@ public sealed class LoginFormTests : IClassFixture<AuthStandIn>, IDisposable
     {
         _server.Register(_email, Password);
         var form = Open(_server.Url);
-        Pump.ClickLink(Pump.Field<LinkLabel>(form, "_forgotLink"));
+        ClickLink(form, "_forgotLink");
         Submit(form, _email, "");
         Assert.Equal("If that email is registered, a reset link is on its way.", Message(form));
         Assert.Contains(_server.Output, line => line.StartsWith("Reset:") && line.Contains(_email));
@@ -122,7 +128,7 @@ public sealed class LoginFormTests : IClassFixture<AuthStandIn>, IDisposable
         Submit(form, _email, " ");
         Assert.Equal("Enter your password.", Message(form));
 
-        Pump.ClickLink(Pump.Field<LinkLabel>(form, "_secondaryLink"));
+        ClickLink(form, "_secondaryLink");
         Submit(form, _email, "abc12", "abc12");
         Assert.Equal("Password must be at least 6 characters.", Message(form));
         Submit(form, _email, "abc123", "abc124");

@@ -137,8 +137,4 @@ public static class Pump
         action();
         return caption;
     }
-
-    public static void ClickLink(LinkLabel link) =>
-        typeof(LinkLabel).GetMethod("OnLinkClicked", BindingFlags.NonPublic | BindingFlags.Instance)!
-            .Invoke(link, [new LinkLabelLinkClickedEventArgs(link.Links[0])]);
 }
