@@ -524,12 +524,13 @@ internal sealed class SettingsDialog : Form
     }
 
     /// <summary>
-    /// Hides the dialog, which is TopMost, so it does not cover the screen during picking, and
-    /// restores it afterwards whatever the outcome.
+    /// Makes the dialog, which is TopMost, fully transparent so it does not cover the screen during
+    /// picking, and restores it afterwards whatever the outcome. Hiding it would end a modal
+    /// ShowDialog with Cancel.
     /// </summary>
     private async void SetArea_Click(object? sender, EventArgs e)
     {
-        Hide();
+        Opacity = 0;
         try
         {
             var picked = await _pickRegionAsync();
@@ -553,10 +554,10 @@ internal sealed class SettingsDialog : Form
         }
         finally
         {
-            // Show is called only if the form was not disposed while the pick was awaited.
+            // Restored only if the form was not disposed while the pick was awaited.
             if (!IsDisposed)
             {
-                Show();
+                Opacity = 1;
                 Activate();
             }
         }

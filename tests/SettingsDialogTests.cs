@@ -101,7 +101,7 @@ public sealed class SettingsDialogTests : IDisposable
         Pump.Raise(picker, "OnMouseDown", new MouseEventArgs(MouseButtons.Left, 1, 100, 120, 0));
         Pump.Raise(picker, "OnMouseMove", new MouseEventArgs(MouseButtons.Left, 0, 250, 200, 0));
         Pump.Raise(picker, "OnMouseUp", new MouseEventArgs(MouseButtons.Left, 1, 400, 320, 0));
-        Pump.Until(() => _dialog.Visible);
+        Pump.Until(() => _dialog.Opacity == 1);
 
         Point origin = picker.Location;
         Assert.Equal($"Saved area: 300 × 200 at ({origin.X + 100}, {origin.Y + 120})", RegionText);
@@ -111,9 +111,24 @@ public sealed class SettingsDialogTests : IDisposable
         Click("Set area…");
         picker = Application.OpenForms.OfType<RegionPickerForm>().Single();
         Pump.Raise(picker, "OnKeyDown", new KeyEventArgs(Keys.Escape));
-        Pump.Until(() => _dialog.Visible);
+        Pump.Until(() => _dialog.Opacity == 1);
         Assert.Equal(saved, RegionText);
         Assert.True(Radio(CaptureRegionMode.SavedRegion).Checked);
+    }
+
+    [Fact]
+    public void Set_area_keeps_a_modal_dialog_open_so_its_Save_reaches_the_caller()
+    {
+        using var dialog = Program.CreateSettingsDialog("me@example.com");
+        dialog.Shown += (_, _) =>
+        {
+            Pump.Find<Button>(dialog, "Capture").PerformClick();
+            Pump.Find<Button>(dialog, "Set area…").PerformClick();
+            Pump.Raise(Application.OpenForms.OfType<RegionPickerForm>().Single(), "OnKeyDown", new KeyEventArgs(Keys.Escape));
+            dialog.BeginInvoke((MethodInvoker)(() => Pump.Find<Button>(dialog, "Save").PerformClick()));
+        };
+
+        Assert.Equal(DialogResult.OK, dialog.ShowDialog());
     }
 
     [Fact]
