@@ -321,13 +321,13 @@ internal sealed class LoginForm : Form
     {
         // True for the two pages reached from sign-in, which are the pages that show the back
         // button.
-        var isAuthPage = _page is AuthPage.SignUp or AuthPage.ForgotPassword;
-        _backButton.Visible = isAuthPage;
+        var showsBackButton = _page is AuthPage.SignUp or AuthPage.ForgotPassword;
+        _backButton.Visible = showsBackButton;
         // The headline sits at 98 when the back button is shown, or at 72 directly under the
         // brand. The supporting text follows 28 pixels lower.
-        var backOffset = isAuthPage ? 98 : 72;
-        _headline.Location = new Point(ContentLeft, backOffset);
-        _supporting.Location = new Point(ContentLeft, backOffset + 28);
+        var headlineTop = showsBackButton ? 98 : 72;
+        _headline.Location = new Point(ContentLeft, headlineTop);
+        _supporting.Location = new Point(ContentLeft, headlineTop + 28);
 
         switch (_page)
         {
