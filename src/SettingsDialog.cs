@@ -614,7 +614,7 @@ internal sealed class SettingsDialog : Form
     {
         // Outside recording, keys get the normal handling, including Enter and Esc for the dialog
         // buttons.
-        if (_recordingAction is not { } action)
+        if (_recordingAction is null)
         {
             return base.ProcessCmdKey(ref msg, keyData);
         }
