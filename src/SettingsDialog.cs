@@ -38,8 +38,8 @@ internal sealed class SettingsDialog : Form
     private readonly HotkeySettings _hotkeys;
     private readonly CaptureSettings _capture;
     /// <summary>
-    /// Returns the picked rectangle, or null when nothing was picked; SetArea_Click hides the
-    /// dialog while this runs.
+    /// Returns the picked rectangle, or null when nothing was picked; SetArea_Click makes the
+    /// dialog transparent while this runs.
     /// </summary>
     private readonly Func<Task<Rectangle?>> _pickRegionAsync;
     private readonly Func<Task> _clearBrowsingDataAsync;
